@@ -48,12 +48,6 @@ namespace Subassembly {
                         needToGenerateLibraryNow = true;
                     }
                 }
-                else {
-                    // With a proxy DLL present but no template, the existing DLL is never checked
-                    // or rebuilt, and InitializeMethods is skipped, so every wrapper method later
-                    // invokes a null MethodInfo.
-                    return ;
-                }
             }
             if ((needToGenerateLibraryNow == true)) {
                 // Reached only when the DLL is missing or older than an existing template; if the

@@ -63,5 +63,14 @@ namespace Tests {
             File.SetLastWriteTime(WriteTemplate("new"), built.AddMinutes(1));
             AssertAnswered("new", Run(0));
         }
+
+        [Fact]
+        public void ABuiltProxyIsUsedWithNoTemplate() {
+            Assert.Contains("ProxyDllTemplate.tpl", Run(1));
+            WriteTemplate("built");
+            Run(0);
+            File.Delete(Path.Combine(folder, "ProxyDllTemplate.tpl"));
+            AssertAnswered("built", Run(0));
+        }
     }
 }
