@@ -105,8 +105,12 @@ namespace Subassembly {
                 // finally block still disposes the provider.
                 System.CodeDom.Compiler.CompilerResults cr = provider.CompileAssemblyFromSource(cp, sourceCodes);
                 if (cr.Errors.HasErrors) {
+                    string errors = "";
+                    foreach (System.CodeDom.Compiler.CompilerError error in cr.Errors) {
+                        errors = (errors + System.Environment.NewLine + error.ToString());
+                    }
                     throw new System.ApplicationException(("Failed to compile assembly from source!" 
-                                    + cr.Errors.ToString()));
+                                    + errors));
                 }
             }
             finally {

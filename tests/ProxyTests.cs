@@ -72,5 +72,14 @@ namespace Tests {
             File.Delete(Path.Combine(folder, "ProxyDllTemplate.tpl"));
             AssertAnswered("built", Run(0));
         }
+
+        [Fact]
+        public void ATemplateThatDoesNotCompileIsReportedWithItsErrors() {
+            File.AppendAllText(WriteTemplate("broken"), "}");
+            string output = Run(1);
+            Assert.Contains("Failed to compile assembly from source!", output);
+            Assert.Matches(@"\(\d+,\d+\) ?: error CS\d{4}", output);
+            Assert.False(File.Exists(Path.Combine(folder, Proxy)));
+        }
     }
 }
