@@ -6,7 +6,7 @@ namespace Tests {
 
     // The static constructor runs once per process, so each run of the host is a child process
     // in a folder of its own.
-    public class ProxyTests {
+    public class ProxyTests : IDisposable {
 
         private const string Proxy = "f7bd8c7f34ec4e95887dd296d49d75fa_Proxy.dll";
 
@@ -17,6 +17,10 @@ namespace Tests {
             foreach (string file in new string[] { "Example.exe", "ELectricalTrench.dll" }) {
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(folder, file));
             }
+        }
+
+        public void Dispose() {
+            Directory.Delete(folder, true);
         }
 
         // A template of the test's own: the stand-in's, with a tag in front of each line it prints.
