@@ -57,13 +57,10 @@ namespace Subassembly {
                 string content = scriptFileContent.Replace("%SubassemblyClassName_Proxy%", "ELectricalTrench");
                 content = content.Replace("%XamlFileName_Proxy%", "f7bd8c7f34ec4e95887dd296d49d75fa");
                 content = content.Replace("%Version_Proxy%", "13.5.131.0");
-                string assemblyReferenced1 = "System.Windows.Forms.dll";
-                string assemblyReferenced2 = "Microsoft.CSharp.dll";
-                string assemblyReferenced3 = "System.dll";
                 string[] assemblyReferencedInPreBuildEvent = new string[3] {
-                        assemblyReferenced1,
-                        assemblyReferenced2,
-                        assemblyReferenced3};
+                        "System.Windows.Forms.dll",
+                        "Microsoft.CSharp.dll",
+                        "System.dll"};
                 // The old DLL is removed first, so a failed compile leaves no stale library for
                 // InitializeMethods to load.
                 if ((File.Exists(proxyDllFilePath) == true)) {
